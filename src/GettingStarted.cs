@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using IxdaVel.TeltaTor.Accessors;
-using IxdaVel.TeltaTor.TransferModel;
 
 namespace IxdaVel.TeltaTor
 {

@@ -1,8 +1,10 @@
 using IxdaVel.TeltaTor.Base;
 using IxdaVel.TeltaTor.Models;
+using Microsoft.Data.Sqlite;
 using System;
 using System.Data.Common;
 using System.IO;
+using File = System.IO.File;
 
 namespace IxdaVel.TeltaTor
 {
@@ -23,7 +25,9 @@ namespace IxdaVel.TeltaTor
             try
             {
                 // Creating a database replaces any existing file at the path. The old data is lost
-                // before initialisation runs.
+                // before initialisation runs. Pooled connections still hold the old file open, so
+                // they are let go first.
+                SqliteConnection.ClearAllPools();
                 if (File.Exists(dbPath)) { File.Delete(dbPath); }
             }
             catch (IOException ex)
