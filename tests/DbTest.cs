@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using File = System.IO.File;
 using IxdaVel.TeltaTor;
 using IxdaVel.TeltaTor.Accessors;
@@ -17,6 +19,12 @@ namespace IxdaVel.TeltaTor.Tests
     /// </summary>
     public abstract class DbTest : IDisposable
     {
+        /// <summary>
+        /// The converters parse with the current culture; the tests write '.' decimals.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseInvariantCulture() => CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+
         protected readonly TorvetoDbController Controller = new TorvetoDbController();
         protected readonly string DbPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 

@@ -139,53 +139,21 @@ namespace IxdaVel.TeltaTor.Accessors
             int boreholeId, double startDepth, double endDepth, bool fullCovered = true)
         {
             // Matches records of the given borehole either fully inside the range or overlapping
-            // it, depending on fullCovered.
-            Func<GroutingRecord, bool> queryFunc = (record) =>
-            {
-                if (record.ParentId != boreholeId)
-                    return false;
-
-                // Full coverage: range 10–20 matches a record at 12–18 but not one at 8–12.
-                if (fullCovered)
-                {
-                    return record.StartDepth >= startDepth &&
-                        record.EndDepth <= endDepth;
-                }
-                else
-                {
-                    // Overlap with strict bounds, so touching ends don't count. For range 10–20, a
-                    // record at 15–25 matches, but one at 20–25 does not because 20 < 20 is false.
-                    return record.StartDepth < endDepth &&
-                    record.EndDepth > startDepth;
-                }
-            };
-
-            // The local delegate is wrapped in an expression so it can be passed to GetRecords.
-            return GetRecords(g => queryFunc(g));
+            // it, depending on fullCovered. Full coverage: range 10–20 matches a record at 12–18
+            // but not one at 8–12. Overlap uses strict bounds, so touching ends don't count: for
+            // range 10–20, a record at 15–25 matches, but one at 20–25 does not.
+            return fullCovered
+                ? GetRecords(g => g.ParentId == boreholeId && g.StartDepth >= startDepth && g.EndDepth <= endDepth)
+                : GetRecords(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth);
         }
 
         public async Task<List<GroutingRecord>> GetRecordsByDepthAsync(
             int boreholeId, double startDepth, double endDepth, bool fullCovered = true)
         {
             // Same range rules as GetRecordsByDepth.
-            Func<GroutingRecord, bool> queryFunc = (record) =>
-            {
-                if (record.ParentId != boreholeId)
-                    return false;
-
-                if (fullCovered)
-                {
-                    return record.StartDepth >= startDepth &&
-                        record.EndDepth <= endDepth;
-                }
-                else
-                {
-                    return record.StartDepth < endDepth &&
-                    record.EndDepth > startDepth;
-                }
-            };
-
-            return await GetRecordsAsync(g => queryFunc(g));
+            return fullCovered
+                ? await GetRecordsAsync(g => g.ParentId == boreholeId && g.StartDepth >= startDepth && g.EndDepth <= endDepth)
+                : await GetRecordsAsync(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth);
         }
 
         public GroutingRecord? GetRecord(
@@ -324,32 +292,14 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public bool HasRecord(int boreholeId, double startDepth, double endDepth)
         {
-            Func<GroutingRecord, bool> queryFunc = (record) =>
-            {
-                if (record.ParentId != boreholeId)
-                    return false;
-
-                return record.StartDepth < endDepth &&
-                       record.EndDepth > startDepth;
-            };
-
             // onlyOne is false so that several overlapping records still count as present.
-            return HasRecord(g => queryFunc(g), false);
+            return HasRecord(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth, false);
         }
 
         public async Task<bool> HasRecordAsync(
             int boreholeId, double startDepth, double endDepth)
         {
-            Func<GroutingRecord, bool> queryFunc = (record) =>
-            {
-                if (record.ParentId != boreholeId)
-                    return false;
-
-                return record.StartDepth < endDepth &&
-                       record.EndDepth > startDepth;
-            };
-
-            return await HasRecordAsync(g => queryFunc(g), false);
+            return await HasRecordAsync(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth, false);
         }
 
         public int AddRecord(GroutingRecord record)
