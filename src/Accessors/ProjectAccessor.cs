@@ -44,10 +44,10 @@ namespace IxdaVel.TeltaTor.Accessors
 
             if(_loadBoreholes)
             {
-                // The plain borehole include is used only when none of these four child flags is
+                // The plain borehole include is used only when none of these five child flags is
                 // set; otherwise every branch below re-includes Boreholes before its ThenInclude,
                 // so the boreholes are still loaded along with the chosen child collections.
-                if(new bool[] { _loadRecords, _loadGeophysics, _loadDesignSections, _loadPhoto }.All(l => l == false))
+                if(new bool[] { _loadRecords, _loadGeophysics, _loadDesignSections, _loadPhoto, _loadFile }.All(l => l == false))
                 {
                     query = query.Include(p => p.Boreholes);
                 }
