@@ -225,9 +225,9 @@ namespace IxdaVel.TeltaTor
             boreholes = accessor.GetBoreholesOfAdit(1);
             boreholes = accessor.GetBoreholesOfDamSection(1);
 
-            // The four values after the first argument give the lower and upper corners of a 400
-            // by 400 square, from 100 to 500 on both axes.
-            boreholes = accessor.GetBoreholesWithinXY(1, 100, 100, 500, 500);
+            // The four values after the first argument give the X range and then the Y range of a
+            // 400 by 400 square, from 100 to 500 on both axes.
+            boreholes = accessor.GetBoreholesWithinXY(1, 100, 500, 100, 500);
             // The Z range runs from 50 to 100. The borehole added below has Z = 110, which lies
             // outside it.
             boreholes = accessor.GetBoreholesWithinZ(1, 50, 100);
@@ -319,7 +319,7 @@ namespace IxdaVel.TeltaTor
             boreholes = await accessor.GetBoreholesOfAditAsync(1);
             boreholes = await accessor.GetBoreholesOfDamSectionAsync(1);
 
-            boreholes = await accessor.GetBoreholesWithinXYAsync(1, 100, 100, 500, 500);
+            boreholes = await accessor.GetBoreholesWithinXYAsync(1, 100, 500, 100, 500);
             boreholes = await accessor.GetBoreholesWithinZAsync(1, 50, 100);
             boreholes = await accessor.GetBoreholesWithinDirectionAsync(1, 90, 180);
             boreholes = await accessor.GetBoreholesWithinAngleAsync(1, 45, 60);
