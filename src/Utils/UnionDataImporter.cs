@@ -122,6 +122,7 @@ namespace IxdaVel.TeltaTor.Utils
                     context.AditControlPoints.RemoveRange(existedRecords);
                 }
 
+                pair.Value.ForEach(p => p.AditId = adit.Id);
                 context.AditControlPoints.AddRange(pair.Value);
                 context.SaveChanges();
             }
@@ -193,7 +194,7 @@ namespace IxdaVel.TeltaTor.Utils
                     {
                         // An existing borehole keeps its current ParentId, because only new
                         // boreholes are assigned one.
-                        existedBorehole.UpdatePropertiesFrom(borehole);
+                        existedBorehole.UpdatePropertiesFrom(borehole, "ParentId");
                         context.SaveChanges();
                     }
                 }
