@@ -138,22 +138,28 @@ namespace IxdaVel.TeltaTor.Accessors
         public List<GroutingRecord> GetRecordsByDepth(
             int boreholeId, double startDepth, double endDepth, bool fullCovered = true)
         {
-            // Matches records of the given borehole either fully inside the range or overlapping
-            // it, depending on fullCovered. Full coverage: range 10–20 matches a record at 12–18
-            // but not one at 8–12. Overlap uses strict bounds, so touching ends don't count: for
-            // range 10–20, a record at 15–25 matches, but one at 20–25 does not.
-            return fullCovered
-                ? GetRecords(g => g.ParentId == boreholeId && g.StartDepth >= startDepth && g.EndDepth <= endDepth)
-                : GetRecords(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth);
+            return GetRecords(DepthQuery(boreholeId, startDepth, endDepth, fullCovered));
         }
 
         public async Task<List<GroutingRecord>> GetRecordsByDepthAsync(
             int boreholeId, double startDepth, double endDepth, bool fullCovered = true)
         {
-            // Same range rules as GetRecordsByDepth.
-            return fullCovered
-                ? await GetRecordsAsync(g => g.ParentId == boreholeId && g.StartDepth >= startDepth && g.EndDepth <= endDepth)
-                : await GetRecordsAsync(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth);
+            return await GetRecordsAsync(DepthQuery(boreholeId, startDepth, endDepth, fullCovered));
+        }
+
+        /// <summary>
+        /// Matches records of the given borehole either fully inside the range or overlapping it,
+        /// depending on fullCovered. Full coverage: range 10–20 matches a record at 12–18 but not
+        /// one at 8–12. Overlap uses strict bounds, so touching ends don't count: for range 10–20,
+        /// a record at 15–25 matches, but one at 20–25 does not.
+        /// </summary>
+        private static Expression<Func<GroutingRecord, bool>> DepthQuery(
+            int boreholeId, double startDepth, double endDepth, bool fullCovered)
+        {
+            if (fullCovered)
+                return g => g.ParentId == boreholeId && g.StartDepth >= startDepth && g.EndDepth <= endDepth;
+
+            return g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth;
         }
 
         public GroutingRecord? GetRecord(
@@ -293,13 +299,13 @@ namespace IxdaVel.TeltaTor.Accessors
         public bool HasRecord(int boreholeId, double startDepth, double endDepth)
         {
             // onlyOne is false so that several overlapping records still count as present.
-            return HasRecord(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth, false);
+            return HasRecord(DepthQuery(boreholeId, startDepth, endDepth, false), false);
         }
 
         public async Task<bool> HasRecordAsync(
             int boreholeId, double startDepth, double endDepth)
         {
-            return await HasRecordAsync(g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth, false);
+            return await HasRecordAsync(DepthQuery(boreholeId, startDepth, endDepth, false), false);
         }
 
         public int AddRecord(GroutingRecord record)
