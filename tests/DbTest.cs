@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using File = System.IO.File;
 using IxdaVel.TeltaTor;
 using IxdaVel.TeltaTor.Accessors;
@@ -24,6 +25,11 @@ namespace IxdaVel.TeltaTor.Tests
         /// </summary>
         [ModuleInitializer]
         internal static void UseInvariantCulture() => CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+
+        /// <summary>
+        /// A token that is cancelled already: the next async call that it reaches throws.
+        /// </summary>
+        protected static readonly CancellationToken Cancelled = new CancellationToken(true);
 
         protected readonly TorvetoDbController Controller = new TorvetoDbController();
         protected readonly string DbPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");

@@ -62,7 +62,12 @@ namespace IxdaVel.TeltaTor.Tests
             accessor.UpdateRecord(id, changed);
             Assert.Equal("改", (await accessor.GetRecordAsync(id)).Remark);
 
-            var ids = accessor.AddRecordList(new List<GroutingRecord> { Record("封孔", 1, 5) });
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).WithBorehole().GetAllRecordsAsync());
+            Assert.Null(Assert.Single(await accessor.GetAllRecordsAsync()).Borehole);
+
+            var replacing = Record("封孔", 1, 5);
+            replacing.Borehole = new BoreholeAccessor().GetBorehole(_boreholeId);
+            var ids = accessor.AddRecordList(new List<GroutingRecord> { replacing });
             var stored = Assert.Single(accessor.GetAllRecords());
             Assert.Equal(ids[0], stored.Id);
             Assert.Equal(1, stored.StartDepth);
@@ -80,6 +85,10 @@ namespace IxdaVel.TeltaTor.Tests
             sections.ForEach(s => s.ParentId = _boreholeId);
             Assert.Equal(3, accessor.AddOrUpdateSectionList(sections).Distinct().Count());
             Assert.True(accessor.HasSection(_boreholeId));
+            var loaded = accessor.GetSectionsOfBorehole(_boreholeId);
+            loaded[2].SectionLength = 6;
+            accessor.AddOrUpdateSectionList(loaded);
+            Assert.Equal(new double[] { 2, 3, 6 }, accessor.GetSectionsOfBorehole(_boreholeId).Select(s => s.SectionLength).OrderBy(l => l));
 
             var replacement = DesignSectionConverter.ParseSection("4", "1.2");
             replacement[0].ParentId = _boreholeId;
@@ -104,6 +113,16 @@ namespace IxdaVel.TeltaTor.Tests
             int id = accessor.AddRecord(new GeophysicalRecord { ParentId = _boreholeId, TestTypeName = "波速", Depth = 5.5, Value = 132 });
             await accessor.AddRecordListAsync(new List<GeophysicalRecord> { new GeophysicalRecord { ParentId = _boreholeId, TestTypeName = "声波", Depth = 6, Value = 1 } });
             Assert.Equal(2, accessor.GetRecordsOfBorehole(_boreholeId).Count);
+            var borehole = new BoreholeAccessor().GetBorehole(_boreholeId);
+            var ids = accessor.AddRecordList(Enumerable.Range(0, 2).Select(i => new GeophysicalRecord { ParentId = _boreholeId, Borehole = borehole, TestTypeName = "钻孔", Depth = i }));
+            Assert.Equal(accessor.GetRecordsOfBorehole(_boreholeId, "钻孔").Select(r => r.Id), ids);
+            Assert.Single(new BoreholeAccessor().GetAllBoreholes());
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).GetRecordsOfBoreholeAsync(_boreholeId, "钻孔"));
+            Assert.Equal(2, (await accessor.GetRecordsOfBoreholeAsync(_boreholeId, "钻孔")).Count);
+            await accessor.WithBorehole().UpdateRecordAsync(ids[0], new GeophysicalRecord { ParentId = _boreholeId, TestTypeName = "钻孔", Depth = 7 });
+            Assert.Null(accessor.GetRecord(ids[0]).Borehole);
+            accessor.RemoveRecord(ids[0]);
+            accessor.RemoveRecord(ids[1]);
             Assert.Equal(id, Assert.Single(await accessor.GetRecordsOfBoreholeAsync(_boreholeId, "波速")).Id);
 
             accessor.UpdateRecord(id, new GeophysicalRecord { ParentId = _boreholeId, TestTypeName = "波速", Depth = 5.5, Value = 140 });
@@ -128,7 +147,12 @@ namespace IxdaVel.TeltaTor.Tests
             Assert.Equal("c.jpg", photo.Url);
             Assert.Equal("ZK01", photo.BoreholeCode);
 
-            accessor.RemovePhoto(id);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).WithBorehole().GetAllPhotosAsync());
+            Assert.Null((await accessor.GetPhotoAsync(id)).Borehole);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).WithBorehole().GetPhotoAsync(id));
+            Assert.Equal(2, (await accessor.GetAllPhotosAsync()).Count);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).RemovePhotoAsync(id));
+            await accessor.RemovePhotoAsync(id);
             Assert.Equal("b.jpg", Assert.Single(await accessor.GetPhotosOfBoreholeAsync(_boreholeId)).Url);
         }
 #pragma warning restore CS0618

@@ -84,6 +84,13 @@ namespace IxdaVel.TeltaTor.Tests
             Assert.Throws<Exception>(() => accessor.AddAdit(new Adit { ProjectId = p, Name = "PD1" }));
             await accessor.AddAditListAsync(new List<Adit> { new Adit { ProjectId = q, Name = "PD1" }, new Adit { ProjectId = p, Name = "PD2" } });
             Assert.Equal(2, accessor.GetAditsOfProject(p).Count);
+            Assert.Throws<Exception>(() => accessor.AddAditList(new[] { new Adit { ProjectId = q, Name = "PD4" }, new Adit { ProjectId = q, Name = "PD4" } }));
+            await Assert.ThrowsAsync<AggregateException>(() => accessor.AddAditListAsync(new[] { new Adit { ProjectId = q, Name = "PD4" }, new Adit { ProjectId = q, Name = "PD4" } }));
+            Assert.Single(accessor.GetAditsOfProject(q));
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).WithProject().GetAllAditsAsync());
+            Assert.Null((await accessor.GetAditsOfProjectAsync(q))[0].Project);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).AddAditListAsync(new[] { new Adit { ProjectId = q, Name = "PD5" } }));
+            await accessor.AddAditListAsync(new[] { new Adit { ProjectId = q, Name = "PD5" } });
             Assert.True(accessor.HasAdit(q, "PD1"));
             Assert.False(accessor.HasAdit(q, "PD1", "PD1"));
 
@@ -106,6 +113,13 @@ namespace IxdaVel.TeltaTor.Tests
             Assert.Throws<Exception>(() => accessor.AddControlPointList(new[] { new AditControlPoint { AditId = a }, new AditControlPoint { AditId = a + 100 } }));
             Assert.Equal(2, (await accessor.GetControlPointsOfAditAsync(a)).Count);
             Assert.Equal(2, new AditAccessor().WithControlPoints().GetAdit(a).ControlPoints.Count);
+            var ids = accessor.AddControlPointList(Enumerable.Range(0, 2).Select(_ => new AditControlPoint { AditId = a }));
+            Assert.Equal(accessor.GetControlPointsOfAdit(a).Select(c => c.Id).Skip(2), ids);
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).WithAdit().GetControlPointsOfAditAsync(a));
+            Assert.Null((await accessor.GetControlPointsOfAditAsync(a))[0].Adit);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => accessor.WithCancellationToken(Cancelled).AddControlPointListAsync(new[] { new AditControlPoint { AditId = a } }));
+            Assert.Single(await accessor.AddControlPointListAsync(new[] { new AditControlPoint { AditId = a } }));
 
             accessor.RemoveControlPointsOfAdit(a);
             Assert.Empty(accessor.GetControlPointsOfAdit(a));
@@ -144,6 +158,11 @@ namespace IxdaVel.TeltaTor.Tests
                 new TorvetoBorehole { ProjectId = p, Code = "ZK02", ParentType = BoreholeParentType.DamSection, ParentId = 1, X = 200, Y = 300, Z = 75, Direction = 127.5, Angle = 50 },
                 new TorvetoBorehole { ProjectId = p, Code = "ZK03", ParentType = BoreholeParentType.Adit, ParentId = 2, X = 600, Y = 300, Z = 110, Direction = 200, Angle = 36.1 },
             });
+
+            var twice = new[] { new TorvetoBorehole { ProjectId = q, Code = "ZK05" }, new TorvetoBorehole { ProjectId = q, Code = "ZK05" } };
+            Assert.Throws<Exception>(() => accessor.AddBoreholeList(twice));
+            await Assert.ThrowsAsync<AggregateException>(() => accessor.AddBoreholeListAsync(twice));
+            Assert.Single(accessor.GetBoreholesOfProject(q));
 
             Assert.Equal(new[] { "ZK02" }, accessor.GetBoreholesWithinXY(p, 100, 500, 100, 500).Select(b => b.Code));
             Assert.Equal(new[] { "ZK02" }, (await accessor.GetBoreholesWithinZAsync(p, 50, 100)).Select(b => b.Code));

@@ -1,6 +1,7 @@
 using IxdaVel.TeltaTor.Base;
 using IxdaVel.TeltaTor.Models;
 using Microsoft.EntityFrameworkCore;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -55,6 +56,30 @@ namespace IxdaVel.TeltaTor.Accessors
         {
             // After this the accessor has no cancellation token, and IsTokenNone is true.
             this.AsyncToken = CancellationToken.None;
+        }
+
+        /// <summary>
+        /// Declared with using at the start of a public method, it resets the options however that
+        /// method ends: by returning, by throwing or by being cancelled.
+        /// </summary>
+        protected IDisposable ResetOnExit()
+        {
+            return new QueryParamsReset(this);
+        }
+
+        private sealed class QueryParamsReset : IDisposable
+        {
+            private readonly Accessor<TAccessor, TModel> _accessor;
+
+            public QueryParamsReset(Accessor<TAccessor, TModel> accessor)
+            {
+                _accessor = accessor;
+            }
+
+            public void Dispose()
+            {
+                _accessor.ResetQueryParams();
+            }
         }
 
         /// <summary>

@@ -101,6 +101,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>平硐列表</returns>
         public async Task<List<Adit>> GetAditsAsync(System.Linq.Expressions.Expression<Func<Adit, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -115,7 +116,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 if (IsTokenNone) results = await query.ToListAsync();
                 else results = await query.ToListAsync(AsyncToken);
                 // The flags are reset only after the await finishes, so the options stay in place
-                // for the whole async query.
+                // for the whole async query; ResetOnExit resets them if it throws.
                 ResetQueryParams();
                 return results;
             }
@@ -190,6 +191,7 @@ namespace IxdaVel.TeltaTor.Accessors
         public async Task<Adit?> GetAditAsync(
             System.Linq.Expressions.Expression<Func<Adit, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -260,6 +262,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>是否存在</returns>
         public bool HasAdit(System.Linq.Expressions.Expression<Func<Adit, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -280,6 +283,7 @@ namespace IxdaVel.TeltaTor.Accessors
         public async Task<bool> HasAditAsync(
             System.Linq.Expressions.Expression<Func<Adit, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -342,6 +346,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>添加成功的对象的id</returns>
         public int AddAdit(Adit adit)
         {
+            using var reset = ResetOnExit();
             if (adit is null)
             {
                 ResetQueryParams();
@@ -380,6 +385,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>添加成功的对象的id</returns>
         public async Task<int> AddAditAsync(Adit adit)
         {
+            using var reset = ResetOnExit();
             if (adit is null)
             {
                 ResetQueryParams();
@@ -429,22 +435,25 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>添加成功的对象的id列表</returns>
         public List<int> AddAditList(IEnumerable<Adit> adits)
         {
+            using var reset = ResetOnExit();
             if (adits is null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加平硐列表为空");
             }
-
+            adits = adits.ToList();
+            var names = new HashSet<(int, string)>();
 
             using (var context = GetContext())
             {
-                // Every adit is checked before any is added. One clash throws, and nothing from
-                // the batch is saved.
+                // Every adit is checked before any is added, against the database and against the
+                // adits before it in the batch. One clash throws, and nothing from the batch is
+                // saved.
                 foreach (var adit in adits)
                 {
                     adit.ClearRelatedProperties();
                     var _adit = context.Adits.AsNoTracking().FirstOrDefault(a => a.ProjectId == adit.ProjectId && a.Name == adit.Name);
-                    if (_adit is not null)
+                    if (_adit is not null || !names.Add((adit.ProjectId, adit.Name)))
                     {
                         ResetQueryParams();
                         throw new Exception($"数据库中已经存在编号为[{adit.Name}]的灌浆平硐");
@@ -475,24 +484,29 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>添加成功的对象的id列表</returns>
         public async Task<List<int>> AddAditListAsync(IEnumerable<Adit> adits)
         {
+            using var reset = ResetOnExit();
             if (adits is null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加平硐列表为空");
             }
 
+            adits = adits.ToList();
+            var names = new HashSet<(int, string)>();
             // Each duplicate check runs on its own task with its own context, because a single
             // context must not run queries in parallel.
             List<Task> taskList = new List<Task>();
             foreach (var adit in adits)
             {
                 adit.ClearRelatedProperties();
+                // A name repeated within the batch fails its check like one already stored.
+                bool repeated = !names.Add((adit.ProjectId, adit.Name));
                 var task = Task.Factory.StartNew(() =>
                 {
                     using (var context = GetContext())
                     {
                         var _adit = context.Adits.AsNoTracking().FirstOrDefault(a => a.ProjectId == adit.ProjectId && a.Name == adit.Name);
-                        if (_adit is not null)
+                        if (_adit is not null || repeated)
                         {
                             ResetQueryParams();
                             throw new Exception($"数据库中已经存在编号为[{adit.Name}]的灌浆平硐");
@@ -555,6 +569,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="newAdit">平硐对象</param>
         public void UpdateAdit(int aditId, Adit newAdit)
         {
+            using var reset = ResetOnExit();
             if (newAdit is null)
             {
                 ResetQueryParams();
@@ -593,6 +608,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="newAdit">平硐对象</param>
         public async Task UpdateAditAsync(int aditId, Adit newAdit)
         {
+            using var reset = ResetOnExit();
             if (newAdit is null)
             {
                 ResetQueryParams();
@@ -640,6 +656,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="aditId">平硐id</param>
         public void RemoveAdit(int aditId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 var adit = context.Adits.Find(aditId);
@@ -673,6 +690,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="aditId">平硐id</param>
         public async Task RemoveAditAsync(int aditId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 Adit? adit;

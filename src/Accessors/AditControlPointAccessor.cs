@@ -69,6 +69,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<List<AditControlPoint>> GetControlPointsAsync(Expression<Func<AditControlPoint, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null) {
                 ResetQueryParams();
                 throw new ArgumentNullException(nameof(queryFunc));
@@ -80,7 +81,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 // With no token set, the overload without a token is used.
                 List<AditControlPoint> results = IsTokenNone ? await query.ToListAsync() : await query.ToListAsync(AsyncToken);
                 // The async form resets only after the results arrive, so the options stay set
-                // while the query is awaited.
+                // while the query is awaited; ResetOnExit resets them if it throws.
                 ResetQueryParams();
                 return results;
             }
@@ -96,10 +97,12 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public List<int> AddControlPointList(IEnumerable<AditControlPoint> controlPoints)
         {
+            using var reset = ResetOnExit();
             if (controlPoints == null) {
                 ResetQueryParams();
                 throw new ArgumentNullException(nameof(controlPoints));
             }
+            controlPoints = controlPoints.ToList();
 
             using (TorvetoDbContext context = GetContext()) {
                 foreach (AditControlPoint p in controlPoints) {
@@ -124,10 +127,12 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<List<int>> AddControlPointListAsync(IEnumerable<AditControlPoint> controlPoints)
         {
+            using var reset = ResetOnExit();
             if (controlPoints == null) {
                 ResetQueryParams();
                 throw new ArgumentNullException(nameof(controlPoints));
             }
+            controlPoints = controlPoints.ToList();
             List<Task> taskList = new List<Task>();
 
             foreach (AditControlPoint p in controlPoints) {
@@ -151,7 +156,7 @@ namespace IxdaVel.TeltaTor.Accessors
                     Task.WaitAll(taskList.ToArray());
                 } else {
                     // When cancelled, this wait throws OperationCanceledException, which the
-                    // AggregateException handler below does not catch.
+                    // AggregateException handler below does not catch; ResetOnExit resets then.
                     Task.WaitAll(taskList.ToArray(), AsyncToken);
                 }
             } catch (AggregateException e) {
@@ -176,6 +181,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public void RemoveControlPointsOfAdit(int aditId)
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext()) {
                 // An unknown adit id throws, instead of quietly removing nothing.
                 Adit? adit = context.Adits.Find(aditId);
@@ -194,6 +200,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task RemoveControlPointsOfAditAsync(int aditId)
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext()) {
                 Adit? adit = IsTokenNone ? await context.Adits.FindAsync(aditId) : await context.Adits.FindAsync(new object[] { aditId }, AsyncToken);
                 if (adit == null) {

@@ -176,6 +176,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task<List<TorvetoBorehole>> GetBoreholesAsync(Expression<Func<TorvetoBorehole, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入的查询表达式
             if (queryFunc == null)
             {
@@ -343,6 +344,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task<TorvetoBorehole> GetBoreholeAsync(Expression<Func<TorvetoBorehole, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入的查询表达式
             if (queryFunc == null)
             {
@@ -395,6 +397,7 @@ namespace IxdaVel.TeltaTor.Accessors
         // 指定条件的钻孔是否存在
         public bool HasBorehole(Expression<Func<TorvetoBorehole, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入的查询表达式
             if (queryFunc == null)
             {
@@ -413,6 +416,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task<bool> HasBoreholeAsync(Expression<Func<TorvetoBorehole, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入的查询表达式
             if (queryFunc == null)
             {
@@ -467,6 +471,7 @@ namespace IxdaVel.TeltaTor.Accessors
         // 添加钻孔
         public int AddBorehole(TorvetoBorehole borehole)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入
             if (borehole == null)
             {
@@ -502,6 +507,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task<int> AddBoreholeAsync(TorvetoBorehole borehole)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入
             if (borehole == null)
             {
@@ -555,33 +561,36 @@ namespace IxdaVel.TeltaTor.Accessors
         // 一次性添加多个钻孔
         public List<int> AddBoreholeList(IEnumerable<TorvetoBorehole> boreholes)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入
             if (boreholes == null)
             {
                 this.ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加钻孔列表为空");
             }
+            boreholes = boreholes.ToList();
+            var codes = new HashSet<(int, string)>();
 
             // 防止孔号重复
             using (var context = this.GetContext())
             {
-                // Every hole is checked before anything is added. One existing code stops the
-                // whole batch, and no rows are inserted.
+                // Every hole is checked before anything is added, against the database and against
+                // the holes before it in the batch. One clash stops the whole batch, and no rows
+                // are inserted.
                 foreach (var borehole in boreholes)
                 {
                     borehole.ClearRelatedProperties();
                     var existBorehole = context.TorvetoBoreholes.AsNoTracking().FirstOrDefault(b => 
                                                                (b.ProjectId == borehole.ProjectId) && 
                                                                (b.Code == borehole.Code));
-                    if (existBorehole != null)
+                    if (existBorehole != null || !codes.Add((borehole.ProjectId, borehole.Code)))
                     {
                         this.ResetQueryParams();
                         throw new Exception($"数据库中已经存在编号为[{borehole.Code}]的灌浆孔");
                     }
                 }
 
-                // The sequence is enumerated again here and below to read the Ids. It must yield
-                // the same objects each time, or the returned Ids will not match the added
+                // The sequence was made a list above, so the Ids below are read from the added
                 // entities.
                 context.AddRange(boreholes);
                 context.SaveChanges();
@@ -600,6 +609,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task<List<int>> AddBoreholeListAsync(IEnumerable<TorvetoBorehole> boreholes)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入
             if (boreholes == null)
             {
@@ -607,6 +617,8 @@ namespace IxdaVel.TeltaTor.Accessors
                 throw new ArgumentNullException("输入的待添加钻孔列表为空");
             }
 
+            boreholes = boreholes.ToList();
+            var codes = new HashSet<(int, string)>();
             // 防止孔号重复
             List<Task> taskList = new List<Task>();
             // ClearRelatedProperties runs on the caller's thread before any task starts, so the
@@ -614,6 +626,8 @@ namespace IxdaVel.TeltaTor.Accessors
             foreach (var borehole in boreholes)
             {
                 borehole.ClearRelatedProperties();
+                // A code repeated within the batch fails its check like one already stored.
+                bool repeated = !codes.Add((borehole.ProjectId, borehole.Code));
 
                 // Each task opens its own context because a single DbContext must not be used by
                 // several threads at once.
@@ -624,7 +638,7 @@ namespace IxdaVel.TeltaTor.Accessors
                         var existBorehole = context.TorvetoBoreholes.AsNoTracking().FirstOrDefault(b =>
                                                                    (b.ProjectId == borehole.ProjectId) &&
                                                                    (b.Code == borehole.Code));
-                        if (existBorehole != null)
+                        if (existBorehole != null || repeated)
                         {
                             this.ResetQueryParams();
                             throw new Exception($"数据库中已经存在编号为[{borehole.Code}]的灌浆孔");
@@ -646,7 +660,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 else
                 {
                     // This overload stops waiting when the token is cancelled. It does not stop
-                    // tasks that are already running.
+                    // tasks that are already running; ResetOnExit still resets the options.
                     Task.WaitAll(taskList.ToArray(), this.AsyncToken);
                 }
             }
@@ -691,6 +705,7 @@ namespace IxdaVel.TeltaTor.Accessors
         // 修改钻孔信息
         public void UpdateBorehole(int boreholeId, TorvetoBorehole newBorehole)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入
             if (newBorehole == null)
             {
@@ -720,6 +735,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task UpdateBoreholeAsync(int boreholeId, TorvetoBorehole newBorehole)
         {
+            using var reset = this.ResetOnExit();
             // 检查输入
             if (newBorehole == null)
             {
@@ -767,6 +783,7 @@ namespace IxdaVel.TeltaTor.Accessors
         // 删除指定的boreholeId对应的钻孔
         public void RemoveBorehole(int boreholeId)
         {
+            using var reset = this.ResetOnExit();
             using (var context = this.GetContext())
             {
                 // Find looks in the context first and then in the database. With a fresh context,
@@ -787,6 +804,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
         public async Task RemoveBoreholeAsync(int boreholeId)
         {
+            using var reset = this.ResetOnExit();
             using (var context = this.GetContext())
             {
                 TorvetoBorehole borehole;

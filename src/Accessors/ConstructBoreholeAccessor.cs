@@ -46,6 +46,7 @@ namespace IxdaVel.TeltaTor.Accessors
 				ResetQueryParams();
 				throw new ArgumentNullException(nameof(boreholes), "输入的待添加施工单元与钻孔关系列表为空");
 			}
+			boreholes = boreholes.ToList();
 			IEnumerable<int> ids;
 			using (var context = GetContext())
 			{
@@ -53,8 +54,7 @@ namespace IxdaVel.TeltaTor.Accessors
 				context.AddRange(boreholes);
 				context.SaveChanges();
 			}
-			// The boreholes sequence is enumerated a second time after SaveChanges; it must yield
-			// the same tracked instances, or the ids read here are unassigned.
+			// The boreholes list is read a second time after SaveChanges, from the same instances.
 			ids = (from borehole in boreholes select borehole.Id);
 			// 重置查询
 			ResetQueryParams();

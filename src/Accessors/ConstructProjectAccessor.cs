@@ -79,15 +79,15 @@ namespace IxdaVel.TeltaTor.Accessors
 				ResetQueryParams();
 				throw new ArgumentNullException(nameof(projects), "输入的待添加施工单位工程列表为空");
 			}
+			projects = projects.ToList();
 			IEnumerable<int> ids;
 			using (var context = GetContext())
 			{
 				context.AddRange(projects);
 				context.SaveChanges();
 			}
-			// The projects sequence is enumerated again here, after SaveChanges, so it must yield
-			// the same object instances that were added; a sequence that builds new objects on
-			// each pass would return unsaved ids.
+			// The projects list is read again here, after SaveChanges, from the instances that were
+			// added, so a sequence that builds new objects gives the saved ids too.
 			ids = (from project in projects select project.Id);
 			// 重置查询
 			ResetQueryParams();

@@ -77,6 +77,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<List<DamSection>> GetDamSectionsAsync(Expression<Func<DamSection, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             if (queryFunc == null)
             {
                 this.ResetQueryParams();
@@ -138,6 +139,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<DamSection> GetDamSectionAsync(Expression<Func<DamSection, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             if (queryFunc == null)
             {
                 this.ResetQueryParams();
@@ -177,6 +179,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public bool HasDamSection(Expression<Func<DamSection, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             if (queryFunc == null)
             {
                 this.ResetQueryParams();
@@ -196,6 +199,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<bool> HasDamSectionAsync(Expression<Func<DamSection, bool>> queryFunc)
         {
+            using var reset = this.ResetOnExit();
             if (queryFunc == null)
             {
                 this.ResetQueryParams();
@@ -237,6 +241,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public int AddDamSection(DamSection damSection)
         {
+            using var reset = this.ResetOnExit();
             if (damSection == null)
             {
                 this.ResetQueryParams();
@@ -270,6 +275,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<int> AddDamSectionAsync(DamSection damSection)
         {
+            using var reset = this.ResetOnExit();
             if (damSection == null)
             {
                 this.ResetQueryParams();
@@ -312,31 +318,33 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public List<int> AddDamSectionList(IEnumerable<DamSection> damSections)
         {
+            using var reset = this.ResetOnExit();
             if (damSections == null)
             {
                 this.ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加坝段列表为空");
             }
+            damSections = damSections.ToList();
+            var names = new HashSet<(int, string)>();
 
             using (TorvetoDbContext context = this.GetContext())
             {
                 // Every item is checked before anything is added. The first name that already
-                // exists throws and nothing from the list is saved.
+                // exists, or repeats one earlier in the list, throws and nothing is saved.
                 foreach (DamSection damSection in damSections)
                 {
                     damSection.ClearRelatedProperties();
 
                     DamSection _damSection = context.DamSections.AsNoTracking().FirstOrDefault(d => d.ProjectId == damSection.ProjectId && d.Name == damSection.Name);
-                    if (_damSection != null)
+                    if (_damSection != null || !names.Add((damSection.ProjectId, damSection.Name)))
                     {
                         this.ResetQueryParams();
                         throw new Exception($"数据库中已经存在编号为[{damSection.Name}]的坝段");
                     }
                 }
 
-                // The list is enumerated again here and once more when the ids are collected. It
-                // must yield the same objects each time, or the returned ids will not belong to
-                // the saved entities.
+                // The input was made a list above, so the ids collected below belong to the saved
+                // entities.
                 context.AddRange(damSections);
                 context.SaveChanges();
             }
@@ -354,16 +362,21 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<List<int>> AddDamSectionListAsync(IEnumerable<DamSection> damSections)
         {
+            using var reset = this.ResetOnExit();
             if (damSections == null)
             {
                 this.ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加坝段列表为空");
             }
 
+            damSections = damSections.ToList();
+            var names = new HashSet<(int, string)>();
             List<Task> taskList = new List<Task>();
             foreach (DamSection damSection in damSections)
             {
                 damSection.ClearRelatedProperties();
+                // A name repeated within the list fails its check like one already stored.
+                bool repeated = !names.Add((damSection.ProjectId, damSection.Name));
 
                 // Each check runs on its own task with its own context, because a single DbContext
                 // cannot be used from several threads at once.
@@ -374,7 +387,7 @@ namespace IxdaVel.TeltaTor.Accessors
                         // The tasks only read from the database. Nothing is inserted until every
                         // check has finished.
                         DamSection _damSection = context.DamSections.AsNoTracking().FirstOrDefault(d => d.ProjectId == damSection.ProjectId && d.Name == damSection.Name);
-                        if (_damSection != null)
+                        if (_damSection != null || repeated)
                         {
                             this.ResetQueryParams();
                             throw new Exception($"数据库中已经存在编号为[{damSection.Name}]的坝段");
@@ -393,7 +406,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 else
                 {
                     // When a token is given, a cancelled wait throws OperationCanceledException
-                    // rather than an AggregateException.
+                    // rather than an AggregateException; ResetOnExit resets the options then.
                     Task.WaitAll(taskList.ToArray(), this.AsyncToken);
                 }
             }
@@ -431,6 +444,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public void UpdateDamSection(int damSectionId, DamSection newDamSection)
         {
+            using var reset = this.ResetOnExit();
             if (newDamSection == null)
             {
                 this.ResetQueryParams();
@@ -460,6 +474,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task UpdateDamSectionAsync(int damSectionId, DamSection newDamSection)
         {
+            using var reset = this.ResetOnExit();
             if (newDamSection == null)
             {
                 this.ResetQueryParams();
@@ -502,6 +517,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public void RemoveDamSection(int damSectionId)
         {
+            using var reset = this.ResetOnExit();
             using (TorvetoDbContext context = this.GetContext())
             {
                 // A missing id throws before anything is marked for deletion.
@@ -531,6 +547,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task RemoveDamSectionAsync(int damSectionId)
         {
+            using var reset = this.ResetOnExit();
             using (TorvetoDbContext context = this.GetContext())
             {
                 DamSection damSection;

@@ -88,6 +88,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public async Task<List<DesignTorvetoSection>> GetSectionsAsync(Expression<Func<DesignTorvetoSection, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null)
             {
                 ResetQueryParams();
@@ -102,8 +103,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 query = LoadQueryParams(query);
 
                 // Reset runs only after the awaited query finishes, so WithBorehole still applies
-                // here; if the query throws, the flags are not reset and carry into the next call
-                // on this accessor.
+                // here; if the query throws, ResetOnExit resets the flags.
                 var results = await (IsTokenNone? query.ToListAsync() : query.ToListAsync(AsyncToken));
                 ResetQueryParams();
                 return results;
@@ -138,6 +138,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public bool HasSection(Expression<Func<DesignTorvetoSection, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null)
             {
                 ResetQueryParams();
@@ -164,6 +165,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public async Task<bool> HasSectionAsync(Expression<Func<DesignTorvetoSection, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null)
             {
                 ResetQueryParams();
@@ -214,11 +216,13 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <exception cref="Exception">列表中的数据必须具备相同的钻孔类型</exception>
         public List<int> AddOrUpdateSectionList(IEnumerable<DesignTorvetoSection> sections)
         {
+            using var reset = ResetOnExit();
             if (sections == null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待更新设计灌浆段列表为空");
             }
+            sections = sections.ToList();
             // Every item must have the same ParentId, because only that one borehole's existing
             // stages are deleted before the new ones are added.
             if (!CheckSectionList(sections))
@@ -268,11 +272,13 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <exception cref="Exception">列表中的数据必须具备相同的钻孔类型</exception>
         public async Task<List<int>> AddOrUpdateSectionListAsync(IEnumerable<DesignTorvetoSection> sections)
         {
+            using var reset = ResetOnExit();
             if (sections == null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待更新设计灌浆段列表为空");
             }
+            sections = sections.ToList();
             if (!CheckSectionList(sections))
             {
                 ResetQueryParams();
@@ -323,6 +329,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="boreholeId"></param>
         public void RemoveSectionList(int boreholeId)
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext())
             {
                 IEnumerable<DesignTorvetoSection> existedSections = context.DeisngTorvetoSections.Where(s => s.ParentId == boreholeId).AsEnumerable();
@@ -345,6 +352,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="boreholeId"></param>
         public async Task RemoveSectionListAsync(int boreholeId)
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext())
             {
                 // The existing rows are loaded synchronously even in the async form; only the save

@@ -113,6 +113,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public async Task<List<GeophysicalRecord>> GetRecordsAsync(Expression<Func<GeophysicalRecord, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
 
             if (queryFunc == null)
             {
@@ -132,8 +133,7 @@ namespace IxdaVel.TeltaTor.Accessors
                     await query.ToListAsync() : 
                     await query.ToListAsync(AsyncToken);
                 // Options are reset only after the await completes. If the query throws or is
-                // cancelled, the reset is skipped, so the borehole flag and token stay set for the
-                // next call.
+                // cancelled, ResetOnExit resets them.
                 ResetQueryParams();
                 return result;
             }
@@ -214,6 +214,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public async Task<GeophysicalRecord> GetRecordAsync(Expression<Func<GeophysicalRecord, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null)
             {
                 ResetQueryParams();
@@ -255,6 +256,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="record"></param>
         public int AddRecord(GeophysicalRecord record)
         {
+            using var reset = ResetOnExit();
             if (record == null)
             {
                 ResetQueryParams();
@@ -280,6 +282,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="record"></param>
         public async Task<int> AddRecordAsync(GeophysicalRecord record)
         {
+            using var reset = ResetOnExit();
             if (record == null)
             {
                 ResetQueryParams();
@@ -311,6 +314,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public List<int> AddRecordList(IEnumerable<GeophysicalRecord> records)
         {
+            using var reset = ResetOnExit();
             if (records == null)
             {
                 // Argument checks reset the per-call options before throwing, so a WithBorehole or
@@ -318,17 +322,19 @@ namespace IxdaVel.TeltaTor.Accessors
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加台账列表为空");
             }
+            records = records.ToList();
             using (var db =GetContext())
             {
-                // Unlike AddRecord, this does not call ClearRelatedProperties, so any navigation
-                // objects still attached are added along with the records.
+                // As in AddRecord, navigation objects still attached are cleared, so only the
+                // records are added.
+                foreach (var record in records)
+                    record.ClearRelatedProperties();
                 db.AddRange(records);
                 db.SaveChanges();
             }
             ResetQueryParams();
-            // records is enumerated a second time here. With a deferred sequence, for example an
-            // unmaterialised Select, it produces fresh objects that were never saved, so their Ids
-            // are unset. Pass a list or array.
+            // records was made a list above, so a deferred sequence, for example an unmaterialised
+            // Select, gives the Ids of the objects that were saved.
             var result = records.Select(r => r.Id).ToList();
             return result;
         }
@@ -339,13 +345,17 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public async Task<List<int>> AddRecordListAsync(IEnumerable<GeophysicalRecord> records)
         {
+            using var reset = ResetOnExit();
             if (records == null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加台账列表为空");
             }
+            records = records.ToList();
             using (var context = GetContext())
             {
+                foreach (var record in records)
+                    record.ClearRelatedProperties();
                 if (IsTokenNone)
                 {
                     await context.AddRangeAsync(records);
@@ -371,6 +381,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="newRecord"></param>
         public void UpdateRecord(int recordId, GeophysicalRecord newRecord)
         {
+            using var reset = ResetOnExit();
             if (newRecord == null)
             {
                 ResetQueryParams();
@@ -404,6 +415,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="newRecord"></param>
         public async Task UpdateRecordAsync(int recordId, GeophysicalRecord newRecord)
         {
+            using var reset = ResetOnExit();
             if (newRecord == null)
             {
                 ResetQueryParams();
@@ -433,9 +445,6 @@ namespace IxdaVel.TeltaTor.Accessors
                 record.ClearRelatedProperties();
                 if (IsTokenNone)
                 {
-                    // Unlike the synchronous UpdateRecord, this method does not call
-                    // ResetQueryParams after saving, so a borehole flag or token set before the
-                    // call remains for the next one.
                     await context.SaveChangesAsync();
                 }
                 else
@@ -454,6 +463,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="recordId"></param>
         public void RemoveRecord(int recordId)
         {
+            using var reset = ResetOnExit();
             using (var db =GetContext())
             {
                 var record = db.GeophysicalRecords.Find(recordId);
@@ -476,6 +486,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="recordId"></param>
         public async Task RemoveRecordAsync(int recordId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 GeophysicalRecord record;

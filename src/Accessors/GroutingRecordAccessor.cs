@@ -97,6 +97,7 @@ namespace IxdaVel.TeltaTor.Accessors
         public async Task<List<GroutingRecord>> GetRecordsAsync(
             Expression<Func<GroutingRecord, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -117,7 +118,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 : await query.ToListAsync(AsyncToken);
 
             // Here the reset waits until after the await, so the options stay set while the query
-            // runs.
+            // runs; if it throws, ResetOnExit resets them.
             ResetQueryParams();
 
             return results;
@@ -188,6 +189,7 @@ namespace IxdaVel.TeltaTor.Accessors
         public async Task<GroutingRecord?> GetRecordAsync(
             Expression<Func<GroutingRecord, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -235,6 +237,7 @@ namespace IxdaVel.TeltaTor.Accessors
             Expression<Func<GroutingRecord, bool>> queryFunc,
             bool onlyOne = true)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -260,6 +263,7 @@ namespace IxdaVel.TeltaTor.Accessors
             Expression<Func<GroutingRecord, bool>> queryFunc,
             bool onlyOne = true)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -310,6 +314,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public int AddRecord(GroutingRecord record)
         {
+            using var reset = ResetOnExit();
             if (record is null)
             {
                 ResetQueryParams();
@@ -332,6 +337,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<int> AddRecordAsync(GroutingRecord record)
         {
+            using var reset = ResetOnExit();
             if (record is null)
             {
                 ResetQueryParams();
@@ -365,16 +371,20 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public List<int> AddRecordList(IEnumerable<GroutingRecord> records)
         {
+            using var reset = ResetOnExit();
             if (records is null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加台账列表为空");
             }
+            records = records.ToList();
 
             using (var context = GetContext())
             {
                 foreach (var record in records)
                 {
+                    // As in AddRecord, related properties are cleared before the context sees it.
+                    record.ClearRelatedProperties();
                     // This looks only at rows already in the database. Two incoming records with
                     // the same section are therefore both added.
                     var oldRecord = context.GroutingRecords
@@ -393,8 +403,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 context.SaveChanges();
             }
 
-            // Ids are read by enumerating records a second time, so the input must give back the
-            // same objects on each pass.
+            // Ids are read from the objects that were saved, since records was made a list above.
             var idList = new List<int>();
 
             foreach (var bh in records)
@@ -412,11 +421,15 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public async Task<List<int>> AddRecordListAsync(IEnumerable<GroutingRecord> records)
         {
+            using var reset = ResetOnExit();
             if (records is null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加台账列表为空");
             }
+            records = records.ToList();
+            foreach (var record in records)
+                record.ClearRelatedProperties();
 
             using var context = GetContext();
 
@@ -431,7 +444,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 await context.SaveChangesAsync(AsyncToken);
             }
 
-            // Ids are available only after SaveChanges. The input is enumerated again here.
+            // Ids are available only after SaveChanges, on the objects of the list made above.
             var idList = new List<int>();
 
             foreach (var record in records)
@@ -449,6 +462,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public void UpdateRecord(int recordId, GroutingRecord newRecord)
         {
+            using var reset = ResetOnExit();
             if (newRecord is null)
             {
                 ResetQueryParams();
@@ -481,6 +495,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task UpdateRecordAsync(int recordId, GroutingRecord newRecord)
         {
+            using var reset = ResetOnExit();
             if (newRecord is null)
             {
                 ResetQueryParams();
@@ -517,6 +532,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public void RemoveRecord(int recordId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 var record = context.GroutingRecords.Find(recordId);
@@ -536,6 +552,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task RemoveRecordAsync(int recordId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 // The overload that takes a token needs the key values passed as an object array.

@@ -44,6 +44,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns></returns>
         public async Task<Meta> GetMetaAsync()
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext())
             {
                 // The token-less overload is used when no token was set, so the query runs

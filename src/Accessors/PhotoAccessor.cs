@@ -99,6 +99,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>满足条件的照片对象列表</returns>
         public async Task<List<Photo>> GetPhotosAsync(Expression<Func<Photo, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null)
             {
                 ResetQueryParams();
@@ -109,8 +110,8 @@ namespace IxdaVel.TeltaTor.Accessors
                 var query = context.Photos.AsNoTracking().Where(queryFunc);
                 query = LoadQueryParams(query);
 
-                // Parameters are reset only after the await, so a cancellation or query failure
-                // leaves them set for the next call.
+                // Parameters are reset only after the await; after a cancellation or query failure
+                // ResetOnExit resets them.
                 var result = IsTokenNone ? await query.ToListAsync() : await query.ToListAsync(AsyncToken);
 
                 ResetQueryParams();
@@ -182,6 +183,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>满足条件的照片对象</returns>
         public async Task<Photo> GetPhotoAsync(Expression<Func<Photo, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc == null)
             {
                 ResetQueryParams();
@@ -192,7 +194,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 var query = context.Photos.AsNoTracking().AsQueryable();
                 query = LoadQueryParams(query);
 
-                // As in the list query, a thrown exception here skips the reset below.
+                // As in the list query, a thrown exception here is reset by ResetOnExit.
                 var result = IsTokenNone ? await query.FirstOrDefaultAsync(queryFunc) 
                                         : await query.FirstOrDefaultAsync(queryFunc, AsyncToken);
 
@@ -225,6 +227,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>插入的照片对象的id</returns>
         public int AddPhoto(Photo photo)
         {
+            using var reset = ResetOnExit();
             if (photo == null)
             {
                 ResetQueryParams();
@@ -251,6 +254,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>插入的照片对象的id</returns>
         public async Task<int> AddPhotoAsync(Photo photo)
         {
+            using var reset = ResetOnExit();
             if (photo == null)
             {
                 ResetQueryParams();
@@ -284,23 +288,26 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>插入的照片对象id列表</returns>
         public List<int> AddPhotoList(IEnumerable<Photo> photos)
         {
+            using var reset = ResetOnExit();
             if (photos == null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加照片列表为空");
             }
+            photos = photos.ToList();
 
             using (TorvetoDbContext context = GetContext())
             {
-                // Unlike AddPhoto, related properties are not cleared here, so attached related
-                // objects are added with each photo.
+                // As in AddPhoto, related properties are cleared, so only the photos are added.
+                foreach (var photo in photos)
+                    photo.ClearRelatedProperties();
                 context.AddRange(photos);
                 context.SaveChanges();
             }
 
             ResetQueryParams();
-            // Ids come from re-enumerating photos; a lazily generated sequence would yield new,
-            // unsaved objects with default ids.
+            // Ids come from the list made above, so a lazily generated sequence gives the saved
+            // ids.
             return photos.Select(p => p.Id).ToList();
         }
 
@@ -311,14 +318,18 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>插入的照片对象id列表</returns>
         public async Task<List<int>> AddPhotoListAsync(IEnumerable<Photo> photos)
         {
+            using var reset = ResetOnExit();
             if (photos == null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的待添加照片列表为空");
             }
+            photos = photos.ToList();
 
             using (TorvetoDbContext context = GetContext())
             {
+                foreach (var photo in photos)
+                    photo.ClearRelatedProperties();
                 if (IsTokenNone)
                 {
                     await context.AddRangeAsync(photos);
@@ -332,8 +343,7 @@ namespace IxdaVel.TeltaTor.Accessors
             }
 
             ResetQueryParams();
-            // The same re-enumeration rule applies: pass a materialised collection to get the
-            // saved ids.
+            // The same list is read again, so the saved ids come back.
             return photos.Select(p => p.Id).ToList();
         }
         
@@ -342,6 +352,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public void UpdatePhoto(int photoId, Photo newPhoto)
         {
+            using var reset = ResetOnExit();
             if (newPhoto == null)
             {
                 ResetQueryParams();
@@ -378,6 +389,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public async Task UpdatePhotoAsync(int photoId, Photo newPhoto)
         {
+            using var reset = ResetOnExit();
             if (newPhoto == null)
             {
                 ResetQueryParams();
@@ -427,6 +439,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="photoId">照片id值</param>
         public void RemovePhoto(int photoId)
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext())
             {
                 var photo = context.Photos.Find(photoId);
@@ -451,6 +464,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="photoId">照片id值</param>
         public async Task RemovePhotoAsync(int photoId)
         {
+            using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext())
             {
                 Photo photo;

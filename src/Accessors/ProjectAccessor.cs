@@ -225,6 +225,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<List<Project>> GetProjectsAsync(Expression<Func<Project, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -245,7 +246,7 @@ namespace IxdaVel.TeltaTor.Accessors
                     results = await query.ToListAsync(AsyncToken);
 
                 // Unlike the sync version, this reset runs only after the await completes; if the
-                // query throws or is cancelled, the flags stay set until the next reset.
+                // query throws or is cancelled, ResetOnExit resets the flags.
                 ResetQueryParams();
 
                 return results;
@@ -307,6 +308,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<Project> GetProjectAsync(Expression<Func<Project, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -382,6 +384,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <exception cref="ArgumentNullException">输入的查询表达式为空异常。</exception>
         public bool HasProject(Expression<Func<Project, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -400,6 +403,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<bool> HasProjectAsync(Expression<Func<Project, bool>> queryFunc)
         {
+            using var reset = ResetOnExit();
             if (queryFunc is null)
             {
                 ResetQueryParams();
@@ -465,6 +469,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>数据库中该项目的主键id。</returns>
         public int AddProject(Project project)
         {
+            using var reset = ResetOnExit();
             if (project is null)
             {
                 ResetQueryParams();
@@ -497,6 +502,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<int> AddProjectAsync(Project project)
         {
+            using var reset = ResetOnExit();
             if (project is null)
             {
                 ResetQueryParams();
@@ -550,23 +556,26 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <returns>数据库中该项目的主键id列表。</returns>
         public List<int> AddProjectList(IEnumerable<Project> projects)
         {
+            using var reset = ResetOnExit();
             if(projects is null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的项目列表为空");
             }
+            projects = projects.ToList();
+            var names = new HashSet<string>();
 
             using (var context = GetContext())
             {
-                // Every project is checked against the database before any of them is added, so
-                // one duplicate name rejects the whole batch with nothing saved. Names repeated
-                // inside the batch itself are not compared with each other.
+                // Every project is checked against the database and the projects before it in the
+                // batch before any of them is added, so one duplicate name rejects the whole batch
+                // with nothing saved.
                 foreach (var project in projects)
                 {
                     project.ClearRelatedProperties();
 
                     var _project = context.Projects.AsNoTracking().FirstOrDefault(p => p.Name == project.Name);
-                    if (_project != null)
+                    if (_project != null || !names.Add(project.Name))
                     {
                         ResetQueryParams();
                         throw new Exception($"数据库中已经存在名称为[{project.Name}]的项目");
@@ -578,8 +587,8 @@ namespace IxdaVel.TeltaTor.Accessors
             }
 
             var ids = new List<int>();
-            // projects is enumerated again here; the ids are read from the same instances that
-            // were saved, which requires the sequence to yield the same objects each time.
+            // projects was made a list above, so the ids are read from the instances that were
+            // saved.
             foreach (var project in projects)
             {
                 ids.Add(project.Id);
@@ -592,17 +601,22 @@ namespace IxdaVel.TeltaTor.Accessors
 
         public async Task<List<int>> AddProjectListAsync(IEnumerable<Project> projects)
         {
+            using var reset = ResetOnExit();
             if(projects is null)
             {
                 ResetQueryParams();
                 throw new ArgumentNullException("输入的项目列表为空");
             }
 
+            projects = projects.ToList();
+            var names = new HashSet<string>();
             var taskList = new List<Task>();
 
             foreach (var project in projects)
             {
                 project.ClearRelatedProperties();
+                // A name repeated within the batch fails its check like one already stored.
+                bool repeated = !names.Add(project.Name);
 
                 // Each name check runs as its own task with its own context; a duplicate makes
                 // that task fault, and WaitAll then throws an AggregateException that wraps it.
@@ -611,7 +625,7 @@ namespace IxdaVel.TeltaTor.Accessors
                     using (var context = GetContext())
                     {
                         var _project = context.Projects.AsNoTracking().FirstOrDefault(p => p.Name == project.Name);
-                        if (_project != null)
+                        if (_project != null || repeated)
                         {
                             ResetQueryParams();
                             throw new Exception($"数据库中已经存在名称为[{project.Name}]的项目");
@@ -630,7 +644,8 @@ namespace IxdaVel.TeltaTor.Accessors
                 else
                 {
                     // With a token, WaitAll can stop waiting with an OperationCanceledException,
-                    // which the AggregateException handler below does not catch.
+                    // which the AggregateException handler below does not catch; ResetOnExit
+                    // resets the flags then.
                     Task.WaitAll(taskList.ToArray(), AsyncToken);
                 }
             }
@@ -677,6 +692,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <exception cref="ArgumentNullException">输入的项目对象为空</exception>
         public void UpdateProject(int projectId, Project newProject)
         {
+            using var reset = ResetOnExit();
             if (newProject is null)
             {
                 ResetQueryParams();
@@ -716,6 +732,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <exception cref="ArgumentNullException">输入的项目对象为空</exception>
         public async Task UpdateProjectAsync(int projectId, Project newProject)
         {
+            using var reset = ResetOnExit();
             if (newProject is null)
             {
                 ResetQueryParams();
@@ -765,6 +782,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="projectId">待移除项目对象主键。</param>
         public void RemoveProject(int projectId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 // A missing id is reported with ArgumentNullException, so callers that catch by
@@ -791,6 +809,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="projectId">待移除项目对象主键。</param>
         public async Task RemoveProjectAsync(int projectId)
         {
+            using var reset = ResetOnExit();
             using (var context = GetContext())
             {
                 Project project;
