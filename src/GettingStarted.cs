@@ -204,7 +204,7 @@ namespace IxdaVel.TeltaTor
             var token = tokenSource.Token;
             // The token comes from a source that is never cancelled in this method. It only shows
             // how a token is attached before the call.
-            projectId = accessor.WithCancellationToken(token).AddProject(addedProject);
+            projectId = await accessor.WithCancellationToken(token).AddProjectAsync(new Project { Name = "测试项目F" });
         }
 
         /// <summary>
