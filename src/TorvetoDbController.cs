@@ -135,7 +135,7 @@ namespace IxdaVel.TeltaTor
         /// <summary>
         /// 数据库连接字符串
         /// </summary>
-        public string CurrentDbPath => TorvetoDbContext.CurrenConnectionString;
+        public string CurrentDbPath => TorvetoDbContext.CurrentConnectionString;
 
         /// <summary>
         /// Null arguments become empty values, so the builder always gets all four keys. Values

@@ -51,7 +51,7 @@ namespace IxdaVel.TeltaTor.Base
         /// <summary>
         /// 数据库链接字符串
         /// </summary>
-        internal static string CurrenConnectionString { get; set; }
+        internal static string CurrentConnectionString { get; set; }
         /// <summary>
         /// 当前方式为文件操作
         /// </summary>
@@ -59,11 +59,11 @@ namespace IxdaVel.TeltaTor.Base
         /// <summary>
         /// 是否在进行数据库配置
         /// </summary>
-        public static bool Available => !string.IsNullOrWhiteSpace(CurrenConnectionString);
+        public static bool Available => !string.IsNullOrWhiteSpace(CurrentConnectionString);
         /// <summary>
         /// 清空本地数据的文件路径
         /// </summary>
-        public static void ClearDbPath() => CurrenConnectionString = null;
+        public static void ClearDbPath() => CurrentConnectionString = null;
 
         /// <summary>
         /// 链接文件数据库，指定数据库路径，且当该文件数据库不存在时放回到该路径创建该文件数据库
@@ -78,7 +78,7 @@ namespace IxdaVel.TeltaTor.Base
 
             // Connection state is static, so every context created afterwards, on any thread, uses
             // this file until it is changed.
-            CurrenConnectionString = dbPath;
+            CurrentConnectionString = dbPath;
             Local = true;
 
             // Returns true only when this call created the database; an existing file returns
@@ -96,7 +96,7 @@ namespace IxdaVel.TeltaTor.Base
             if (string.IsNullOrWhiteSpace(connectString))
                 throw new ArgumentException("未输入正确的链接字符串", nameof(connectString));
 
-            CurrenConnectionString = connectString;
+            CurrentConnectionString = connectString;
             Local = false;
         }
 
@@ -110,7 +110,7 @@ namespace IxdaVel.TeltaTor.Base
             if (string.IsNullOrWhiteSpace(dbPath))
                 throw new Exception("未输入正确的数据库文件路径：" + dbPath);
 
-            CurrenConnectionString = dbPath;
+            CurrentConnectionString = dbPath;
             Local = isLocal;
 
             using (var context = new TorvetoDbContext())
@@ -134,9 +134,9 @@ namespace IxdaVel.TeltaTor.Base
             // created afterwards. With no string set, the server branch receives the literal
             // "Migration", so a context can still be built without a real connection.
             if (Local)
-                optionsBuilder.UseSqlite($"Data Source={CurrenConnectionString}");
+                optionsBuilder.UseSqlite($"Data Source={CurrentConnectionString}");
             else
-                optionsBuilder.UseSqlServer(CurrenConnectionString ?? "Migration");
+                optionsBuilder.UseSqlServer(CurrentConnectionString ?? "Migration");
         }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
