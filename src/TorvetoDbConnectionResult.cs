@@ -1,7 +1,7 @@
 namespace IxdaVel.TeltaTor
 {
     /// <summary>
-    /// 数据库连接结果。本类型为dll中的DeasDbController类连接本地或服务器数据库时所返回的结果。
+    /// 数据库连接结果。本类型为dll中的TorvetoDbController类连接本地或服务器数据库时所返回的结果。
     /// </summary>
     public class TorvetoDbConnectionResult
     {

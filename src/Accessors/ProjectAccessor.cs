@@ -185,7 +185,7 @@ namespace IxdaVel.TeltaTor.Accessors
         // 为防止出现逻辑错误引起死锁，不调用其它GetProject(s)形式的查询功能，直接操作数据库
 
         /// <summary>
-        /// 根据查询表达式获取数据库中项目对象。如果未找到项目对象则MoreSql框架返回将null。
+        /// 根据查询表达式获取数据库中项目对象。如果未找到项目对象则EF Core框架返回将null。
         /// <para>示例：获取地层名称为“粉砂岩”的项目列表</para>
         /// <para>dataAccessor.GetProjects(r => 
         ///     r.Name == 粉砂岩 
@@ -270,7 +270,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
 
         /// <summary>
-        /// 根据查询表达式获取数据库中项目对象。如果未找到项目对象则MoreSql框架返回将null。
+        /// 根据查询表达式获取数据库中项目对象。如果未找到项目对象则EF Core框架返回将null。
         /// <para>示例：获取地层名称为“粉砂岩”的项目对象</para>
         /// <para>dataAccessor.GetProject(r => 
         ///     r.Name == 粉砂岩 
@@ -333,7 +333,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
 
         /// <summary>
-        /// 根据主键id获取数据库中项目对象。如果未找到项目对象则MoreSql框架返回将null。
+        /// 根据主键id获取数据库中项目对象。如果未找到项目对象则EF Core框架返回将null。
         /// <para>示例：获取id为1的项目对象</para>
         /// <para>dataAccessor.GetProject(1)</para>
         /// </summary>
@@ -352,7 +352,7 @@ namespace IxdaVel.TeltaTor.Accessors
         }
 
         /// <summary>
-        /// 根据查询表达式获取数据库中项目对象。如果未找到项目对象则MoreSql框架返回将null。
+        /// 根据查询表达式获取数据库中项目对象。如果未找到项目对象则EF Core框架返回将null。
         /// <para>示例：获取名称为“山东省铁矿综合考察技术报告”的项目对象</para>
         /// <para>dataAccessor.GetProject(r => 
         ///     r.Name == 山东省铁矿综合考察技术报告 
