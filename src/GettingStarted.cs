@@ -22,7 +22,7 @@ namespace IxdaVel.TeltaTor
             string filePath = @"the-file-path-of-database";
             // The file is created first and connected to afterwards, so the path passed to both
             // calls must be the same.
-            TorvetoDbConnectionResult createRresult = controller.CreateLocalDb(filePath);
+            TorvetoDbConnectionResult createResult = controller.CreateLocalDb(filePath);
 
             // 连接已创建的数据库
             TorvetoDbConnectionResult connectResult = controller.ConnectToLocalDb(filePath);

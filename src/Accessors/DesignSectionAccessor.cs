@@ -152,9 +152,9 @@ namespace IxdaVel.TeltaTor.Accessors
                 var query = context.DeisngTorvetoSections.AsNoTracking();
                 // LoadQueryParams is not applied here, so WithBorehole has no effect on existence
                 // checks, though it is still reset afterwards.
-                var adit = query.FirstOrDefault(queryFunc);
+                var section = query.FirstOrDefault(queryFunc);
                 ResetQueryParams();
-                return (adit != null);
+                return (section != null);
             }
         }
         /// <summary>
@@ -177,12 +177,12 @@ namespace IxdaVel.TeltaTor.Accessors
             {
                 // 查询特定类型的实体
                 var query = context.DeisngTorvetoSections.AsNoTracking();
-                var adit = await (IsTokenNone ?
+                var section = await (IsTokenNone ?
                     query.FirstOrDefaultAsync(queryFunc)
                     : query.FirstOrDefaultAsync(queryFunc, AsyncToken));
 
                 ResetQueryParams();
-                return (adit != null);
+                return (section != null);
             }
         }
 

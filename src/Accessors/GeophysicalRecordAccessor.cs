@@ -121,9 +121,9 @@ namespace IxdaVel.TeltaTor.Accessors
                 throw new ArgumentNullException("查询表达式为空");
             }
 
-            using (var contet = GetContext())
+            using (var context = GetContext())
             {
-                var query = contet.GeophysicalRecords.AsNoTracking()
+                var query = context.GeophysicalRecords.AsNoTracking()
                         .Where(queryFunc);
                 query = LoadQueryParams(query);
 

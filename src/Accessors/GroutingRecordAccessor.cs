@@ -406,9 +406,9 @@ namespace IxdaVel.TeltaTor.Accessors
             // Ids are read from the objects that were saved, since records was made a list above.
             var idList = new List<int>();
 
-            foreach (var bh in records)
+            foreach (var record in records)
             {
-                idList.Add(bh.Id);
+                idList.Add(record.Id);
             }
 
             ResetQueryParams();

@@ -389,23 +389,23 @@ namespace IxdaVel.TeltaTor.Utils
         {
             // Every unit and borehole is loaded once into memory, including rows from other
             // projects. The filters on ProjectId happen in the lambdas below.
-            var Units = context.ConstructUnits.AsNoTracking().Include(u => u.ConstructDivision).ThenInclude(d => d.ConstructComponent).ThenInclude(c => c.ConstructProject).ToList();
-            var Boreholes = context.TorvetoBoreholes.AsNoTracking().ToList();
+            var units = context.ConstructUnits.AsNoTracking().Include(u => u.ConstructDivision).ThenInclude(d => d.ConstructComponent).ThenInclude(c => c.ConstructProject).ToList();
+            var boreholes = context.TorvetoBoreholes.AsNoTracking().ToList();
 
             foreach (var relationship in ConstructBoreholes)
             {
-                string projectName = relationship.Item1;
+                string contractCode = relationship.Item1;
                 string componentName = relationship.Item2;
                 string divisionName = relationship.Item3;
                 string unitName = relationship.Item4;
                 string boreholeCode = relationship.Item5;
 
                 // Item1 is matched against ContractCode, not the project Name.
-                ConstructUnit unit = Units.FirstOrDefault(u => u.Name == unitName && u.ConstructDivision.Name == divisionName
+                ConstructUnit unit = units.FirstOrDefault(u => u.Name == unitName && u.ConstructDivision.Name == divisionName
                                                             && u.ConstructDivision.ConstructComponent.Name == componentName
-                                                            && u.ConstructDivision.ConstructComponent.ConstructProject.ContractCode == projectName
+                                                            && u.ConstructDivision.ConstructComponent.ConstructProject.ContractCode == contractCode
                                                             && u.ConstructDivision.ConstructComponent.ConstructProject.ProjectId == ProjectId);
-                TorvetoBorehole bh = Boreholes.FirstOrDefault(b => b.ProjectId == ProjectId && b.Code == boreholeCode);
+                TorvetoBorehole bh = boreholes.FirstOrDefault(b => b.ProjectId == ProjectId && b.Code == boreholeCode);
 
                 if (unit == null || bh == null)
                 {
