@@ -188,7 +188,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         /// <param name="queryFunc">查询表达式</param>
         /// <returns>平硐对象</returns>
-        public async Task<Adit?> GetAditAsync(
+        public async Task<Adit> GetAditAsync(
             System.Linq.Expressions.Expression<Func<Adit, bool>> queryFunc)
         {
             using var reset = ResetOnExit();
@@ -202,7 +202,7 @@ namespace IxdaVel.TeltaTor.Accessors
             {
                 var query = context.Adits.AsNoTracking().AsQueryable();
                 query = LoadQueryParams(query);
-                Adit? result;
+                Adit result;
                 if (IsTokenNone)
                     result = await query.FirstOrDefaultAsync(queryFunc);
                 else
@@ -217,7 +217,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         /// <param name="aditId">平硐唯一编码id</param>
         /// <returns>平硐对象</returns>
-        public Adit? GetAdit(int aditId)
+        public Adit GetAdit(int aditId)
         {
             return GetAdit(a => a.Id == aditId);
         }
@@ -226,7 +226,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         /// <param name="aditId">平硐唯一编码id</param>
         /// <returns>平硐对象</returns>
-        public async Task<Adit?> GetAditAsync(int aditId)
+        public async Task<Adit> GetAditAsync(int aditId)
         {
             return await GetAditAsync(a => a.Id == aditId);
         }
@@ -237,7 +237,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="projectId">项目唯一编码id</param>
         /// <param name="aditName">平硐名称</param>
         /// <returns>平硐对象</returns>
-        public Adit? GetAdit(int projectId, string aditName)
+        public Adit GetAdit(int projectId, string aditName)
         {
             return GetAdit(a => a.ProjectId == projectId && a.Name == aditName);
         }
@@ -247,7 +247,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// <param name="projectId">项目唯一编码id</param>
         /// <param name="aditName">平硐名称</param>
         /// <returns>平硐对象</returns>
-        public async Task<Adit?> GetAditAsync(int projectId, string aditName)
+        public async Task<Adit> GetAditAsync(int projectId, string aditName)
         {
             return await GetAditAsync(a => a.ProjectId == projectId && a.Name == aditName);
         }
@@ -293,7 +293,7 @@ namespace IxdaVel.TeltaTor.Accessors
             using (var context = GetContext())
             {
                 var query = context.Adits.AsNoTracking().AsQueryable();
-                Adit? adit;
+                Adit adit;
                 if (IsTokenNone)
                     adit = await query.FirstOrDefaultAsync(queryFunc);
                 else
@@ -617,7 +617,7 @@ namespace IxdaVel.TeltaTor.Accessors
 
             using (var context = GetContext())
             {
-                Adit? adit;
+                Adit adit;
                 if (IsTokenNone)
                 {
                     adit = await context.Adits.FindAsync(aditId);
@@ -693,7 +693,7 @@ namespace IxdaVel.TeltaTor.Accessors
             using var reset = ResetOnExit();
             using (var context = GetContext())
             {
-                Adit? adit;
+                Adit adit;
                 if (IsTokenNone)
                 {
                     adit = await context.Adits.FindAsync(aditId);
@@ -714,7 +714,7 @@ namespace IxdaVel.TeltaTor.Accessors
                     // deletions are still sent in the one save below.
                     context.Adits.Remove(adit);
                     // 删除相关钻孔
-                    TorvetoBorehole[]? boreholes;
+                    TorvetoBorehole[] boreholes;
                     if (IsTokenNone)
                     {
                         boreholes = await context.TorvetoBoreholes.Where(b => b.ParentType == BoreholeParentType.Adit && b.ParentId == aditId).ToArrayAsync();

@@ -109,7 +109,7 @@ namespace IxdaVel.TeltaTor.Accessors
                     p.ClearRelatedProperties();
                     // Every point's adit is checked before anything is added, so one unknown
                     // AditId rejects the whole batch and nothing is saved.
-                    Adit? adit = context.Adits.AsNoTracking().FirstOrDefault(a => a.Id == p.AditId);
+                    Adit adit = context.Adits.AsNoTracking().FirstOrDefault(a => a.Id == p.AditId);
                     if (adit == null) {
                         ResetQueryParams();
                         throw new Exception($"该项目中不存在Id={p.AditId}的灌浆平硐");
@@ -141,7 +141,7 @@ namespace IxdaVel.TeltaTor.Accessors
                 // not be used by several threads at once.
                 Task t = Task.Factory.StartNew(() => {
                     using (TorvetoDbContext context = GetContext()) {
-                        Adit? adit = context.Adits.AsNoTracking().FirstOrDefault(a => a.Id == p.AditId);
+                        Adit adit = context.Adits.AsNoTracking().FirstOrDefault(a => a.Id == p.AditId);
                         if (adit == null) {
                             ResetQueryParams();
                             throw new Exception($"该项目中不存在Id={p.AditId}的灌浆平硐");
@@ -184,7 +184,7 @@ namespace IxdaVel.TeltaTor.Accessors
             using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext()) {
                 // An unknown adit id throws, instead of quietly removing nothing.
-                Adit? adit = context.Adits.Find(aditId);
+                Adit adit = context.Adits.Find(aditId);
                 if (adit == null) {
                     ResetQueryParams();
                     throw new Exception($"数据库中找不到指定的灌浆平硐：Id={aditId}");
@@ -202,7 +202,7 @@ namespace IxdaVel.TeltaTor.Accessors
         {
             using var reset = ResetOnExit();
             using (TorvetoDbContext context = GetContext()) {
-                Adit? adit = IsTokenNone ? await context.Adits.FindAsync(aditId) : await context.Adits.FindAsync(new object[] { aditId }, AsyncToken);
+                Adit adit = IsTokenNone ? await context.Adits.FindAsync(aditId) : await context.Adits.FindAsync(new object[] { aditId }, AsyncToken);
                 if (adit == null) {
                     ResetQueryParams();
                     throw new Exception($"数据库中找不到指定的灌浆平硐：Id={aditId}");

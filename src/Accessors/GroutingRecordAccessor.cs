@@ -163,7 +163,7 @@ namespace IxdaVel.TeltaTor.Accessors
             return g => g.ParentId == boreholeId && g.StartDepth < endDepth && g.EndDepth > startDepth;
         }
 
-        public GroutingRecord? GetRecord(
+        public GroutingRecord GetRecord(
             Expression<Func<GroutingRecord, bool>> queryFunc)
         {
             if (queryFunc is null)
@@ -183,10 +183,10 @@ namespace IxdaVel.TeltaTor.Accessors
 
             // The predicate is applied by FirstOrDefault after the optional Include, not by a
             // separate Where.
-            return query.FirstOrDefault(queryFunc!);
+            return query.FirstOrDefault(queryFunc);
         }
 
-        public async Task<GroutingRecord?> GetRecordAsync(
+        public async Task<GroutingRecord> GetRecordAsync(
             Expression<Func<GroutingRecord, bool>> queryFunc)
         {
             using var reset = ResetOnExit();
@@ -204,28 +204,28 @@ namespace IxdaVel.TeltaTor.Accessors
             query = LoadQueryParams(query);
 
             var result = IsTokenNone
-                ? await query.FirstOrDefaultAsync(queryFunc!)
-                : await query.FirstOrDefaultAsync(queryFunc!,  AsyncToken);
+                ? await query.FirstOrDefaultAsync(queryFunc)
+                : await query.FirstOrDefaultAsync(queryFunc,  AsyncToken);
 
             ResetQueryParams();
 
             return result;
         }
 
-        public GroutingRecord? GetRecord(int recordId)
+        public GroutingRecord GetRecord(int recordId)
             => GetRecord(c => c.Id == recordId);
 
-        public async Task<GroutingRecord?> GetRecordAsync(int recordId)
+        public async Task<GroutingRecord> GetRecordAsync(int recordId)
             => await GetRecordAsync(c => c.Id == recordId);
 
         /// <summary>
         /// Looks up a record by borehole and section name. If more than one matches, only the first
         /// is returned.
         /// </summary>
-        public GroutingRecord? GetRecord(int boreholeId, string sectionName)
+        public GroutingRecord GetRecord(int boreholeId, string sectionName)
             => GetRecord(c => c.ParentId == boreholeId && c.SectionName == sectionName);
 
-        public async Task<GroutingRecord?> GetRecordAsync(
+        public async Task<GroutingRecord> GetRecordAsync(
             int boreholeId, string sectionName)
             => await GetRecordAsync(c => c.ParentId == boreholeId && c.SectionName == sectionName);
 
