@@ -1,3 +1,4 @@
+using IxdaVel.TeltaTor.Base;
 using IxdaVel.TeltaTor.Models;
 using System;
 
@@ -40,7 +41,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version1 { get; } = new Meta
         {
             Id = 1,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2019, 4, 26),
             Version = 1,
             VersionReleaseName = "V0.1.0",
@@ -50,7 +51,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version2 { get; } = new Meta
         {
             Id = 2,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2019, 6, 26),
             Version = 2,
             VersionReleaseName = "V0.1.1",
@@ -60,7 +61,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version3 { get; } = new Meta
         {
             Id = 3,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2019, 11, 21),
             Version = 3,
             VersionReleaseName = "V0.1.2",
@@ -70,7 +71,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version4 { get; } = new Meta
         {
             Id = 4,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2019, 12, 13),
             Version = 4,
             VersionReleaseName = "V0.1.3",
@@ -84,7 +85,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version5 { get; set; } = new Meta
         {
             Id = 5,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2020, 9, 2),
             Version = 5,
             VersionReleaseName = "V0.1.4",
@@ -94,7 +95,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version6 { get; set; } = new Meta
         {
             Id = 6,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2020, 10, 29),
             Version = 6,
             VersionReleaseName = "V1.0.0",
@@ -104,7 +105,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version7 { get; set; } = new Meta
         {
             Id = 7,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2020, 11, 30),
             Version = 7,
             VersionReleaseName = "V1.0.1",
@@ -115,7 +116,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version8 { get; set; } = new Meta
         {
             Id = 8,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2020, 12, 8),
             Version = 8,
             VersionReleaseName = "V1.1.0",
@@ -125,7 +126,7 @@ namespace IxdaVel.TeltaTor
         public static Meta Version9 { get; set; } = new Meta
         {
             Id = 9,
-            Status = 1,
+            Status = ADbBase.STATUS_ALIVE,
             CreateTime = new DateTime(2020, 12, 15),
             Version = 9,
             VersionReleaseName = "V1.1.1",
