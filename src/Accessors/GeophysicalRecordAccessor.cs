@@ -335,8 +335,7 @@ namespace IxdaVel.TeltaTor.Accessors
             ResetQueryParams();
             // records was made a list above, so a deferred sequence, for example an unmaterialised
             // Select, gives the Ids of the objects that were saved.
-            var result = records.Select(r => r.Id).ToList();
-            return result;
+            return records.Select(r => r.Id).ToList();
         }
         /// <summary>
         /// 异步将多个物探记录添加到数据库中，并返回这些记录的Id列表

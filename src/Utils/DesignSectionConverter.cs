@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using IxdaVel.TeltaTor.Models;
 
 namespace IxdaVel.TeltaTor.Utils
