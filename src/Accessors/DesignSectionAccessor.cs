@@ -21,8 +21,7 @@ namespace IxdaVel.TeltaTor.Accessors
         /// </summary>
         public override DesignSectionAccessor WithCancellationToken(CancellationToken token)
         {
-            // The token stays set after a call; ResetQueryParams in the base class may or may not
-            // clear it.
+            // ResetQueryParams in the base class clears the token after the next call.
             AsyncToken = token;
             return this;
         }
